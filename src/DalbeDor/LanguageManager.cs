@@ -177,9 +177,9 @@ namespace DalbeDor
                         BelreTo.Controls.TwListBox twListBox = (BelreTo.Controls.TwListBox)child;
                         twListBox.HeaderName = languageManager.GetText(GenerateID(twListBox.Name, twListBox.HeaderName), twListBox.HeaderName);
                     }
-                    else if (child.GetType() == typeof(BelreTo.Controls.TwListViewEx))
+                    else if (child.GetType() == typeof(BelreTo.Controls.TwListView))
                     {
-                        BelreTo.Controls.TwListViewEx twListView = (BelreTo.Controls.TwListViewEx)child;
+                        BelreTo.Controls.TwListView twListView = (BelreTo.Controls.TwListView)child;
                         foreach (ColumnHeader column in twListView.Columns)
                         {
                             column.Text = languageManager.GetText(GenerateID(twListView.Name, column.Text), column.Text);
@@ -470,9 +470,9 @@ namespace DalbeDor
                         BelreTo.Controls.TwListBox twListBox = (BelreTo.Controls.TwListBox)child;
                         WriteText(writer, twListBox.HeaderName, GenerateID(twListBox.Name, twListBox.HeaderName));
                     }
-                    else if (child.GetType() == typeof(BelreTo.Controls.TwListViewEx))
+                    else if (child.GetType() == typeof(BelreTo.Controls.TwListView))
                     {
-                        BelreTo.Controls.TwListViewEx twListView = (BelreTo.Controls.TwListViewEx)child;
+                        BelreTo.Controls.TwListView twListView = (BelreTo.Controls.TwListView)child;
                         foreach (ColumnHeader column in twListView.Columns)
                         {
                             WriteText(writer, column.Text, GenerateID(twListView.Name, column.Text));

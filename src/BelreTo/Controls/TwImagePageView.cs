@@ -223,8 +223,8 @@ namespace BelreTo.Controls
 			DocumentManager.DeleteObject(imageID);
 			DocumentManager.SetObject(imageID, TwUtil.ImageToByte(image));
 			
-			//rotate the thumbnail
-			Image resizedThumbnail = TwUtil.ResizeImageWithAspect(image, ButtonSize.Width, ButtonSize.Height, PixelFormat.Format16bppRgb555);
+			//rotate the thumbnail (32 bpp: libgdiplus, under Mono, cannot draw on 16 bpp bitmaps)
+			Image resizedThumbnail = TwUtil.ResizeImageWithAspect(image, ButtonSize.Width, ButtonSize.Height, PixelFormat.Format32bppArgb);
 			sourceControl.BackgroundImage = resizedThumbnail;
 		}
 		
@@ -239,8 +239,8 @@ namespace BelreTo.Controls
 			DocumentManager.DeleteObject(imageID);
 			DocumentManager.SetObject(imageID, TwUtil.ImageToByte(image));
 			
-			//rotate the thumbnail
-			Image resizedThumbnail = TwUtil.ResizeImageWithAspect(image, ButtonSize.Width, ButtonSize.Height, PixelFormat.Format16bppRgb555);
+			//rotate the thumbnail (32 bpp: libgdiplus, under Mono, cannot draw on 16 bpp bitmaps)
+			Image resizedThumbnail = TwUtil.ResizeImageWithAspect(image, ButtonSize.Width, ButtonSize.Height, PixelFormat.Format32bppArgb);
 			sourceControl.BackgroundImage = resizedThumbnail;
 		}
 
@@ -658,10 +658,11 @@ namespace BelreTo.Controls
 				{
 					bitmapImage.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, k);
 					var ms = new MemoryStream();
-					bitmapImage.Save(ms, System.Drawing.Imaging.ImageFormat.Tiff);
+					// PNG holds just the active page: libgdiplus (Mono) saves every page to a TIFF and crashes on 24-bit ones
+					bitmapImage.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
 					var curBmp = (System.Drawing.Bitmap) System.Drawing.Image.FromStream(ms);
 					string imageStoreKey = filePath + "_Page" + k;
-					var pageImage = TwUtil.ResizeBitmap(curBmp, ButtonSize.Width, ButtonSize.Height, true, PixelFormat.Format16bppRgb555);
+					var pageImage = TwUtil.ResizeBitmap(curBmp, ButtonSize.Width, ButtonSize.Height, true, PixelFormat.Format32bppArgb);
 					UpdateControlPDFImage(FindImageControls(imageStoreKey), pageImage);
 					DocumentManager.SetObject(imageStoreKey, TwUtil.ImageToByte(curBmp));
 					curBmp.Dispose();

@@ -84,7 +84,10 @@ namespace BelreTo.Utils
         {
             if (ScreenScalingFactor == -1f)
             {
-                ScreenScalingFactor = GetDeviceCaps(Graphics.FromHwnd(IntPtr.Zero).GetHdc(), (int)DeviceCap.LOGPIXELSX) / 96f; // HiDPI
+                using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
+                {
+                    ScreenScalingFactor = g.DpiX / 96f; // HiDPI, the LOGPIXELSX of the screen
+                }
             }
             return ScreenScalingFactor;
         }
@@ -330,12 +333,20 @@ namespace BelreTo.Utils
 
         public static int GetMultiPageCount(string file)
         {
-            throw new Exception("Not implemented");
+            using (Image image = Image.FromFile(file))
+            {
+                return image.GetFrameCount(FrameDimension.Page);
+            }
         }
 
+        /// <param name="page">The page (frame) index, 0-based</param>
         public static Bitmap GetFromMultiPage(string file, int page)
         {
-            throw new Exception("Not implemented");
+            using (Image image = Image.FromFile(file))
+            {
+                image.SelectActiveFrame(FrameDimension.Page, page);
+                return new Bitmap(image);
+            }
         }
 
         public static byte[] ImageToByte(Image img)

@@ -1,0 +1,228 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using BelreTo.Controls;
+using Ini;
+using Microsoft.Win32;
+using TSscan_Client;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The program's window, connected to a TcpListener that stands for the TSScan server.</summary>
+    sealed class ServerSession : IDisposable
+    {
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(ConfigurationManager.AppSettings["ServerPort"]));
+        private readonly TcpClient client;
+        private readonly StreamReader reader;
+        private readonly StreamWriter writer;
+        public readonly frmMain Form = new frmMain();
+
+        public ServerSession()
+        {
+            listener.Start();
+            Form.Show();
+            Assert.True(Helpers.PumpUntil(() => listener.Pending()));
+            client = listener.AcceptTcpClient();
+            client.ReceiveTimeout = 10000;
+            reader = new StreamReader(client.GetStream());
+            writer = new StreamWriter(client.GetStream());
+            writer.AutoFlush = true;
+            Assert.True(Helpers.PumpUntil(() => !((TwPageView)Helpers.Find(Form, "pageView")).ShowLoadingBar));
+        }
+
+        public void Send(string message)
+        {
+            writer.WriteLine(message);
+        }
+
+        public string Receive()
+        {
+            return reader.ReadLine();
+        }
+
+        public void Dispose()
+        {
+            Form.Dispose();
+            client.Close();
+            listener.Stop();
+        }
+    }
+
+    public class ClientTests
+    {
+        const string TSScanKey = @"Software\QuaroRio\TSScan";
+        static readonly string Profile = Functions.profilelocation("root");
+
+        static object Value(string subKey, string name)
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(TSScanKey + subKey))
+            {
+                return key == null ? null : key.GetValue(name);
+            }
+        }
+
+        static void WriteScannersIni()
+        {
+            Directory.CreateDirectory(Profile);
+            File.WriteAllText(Path.Combine(Profile, "Scanners.ini"),
+                "[Scanners]\nlist=Canon LiDE|HP ScanJet\n[SelectedScanner]\nresolutions=150|300\npagesizes=A4|Letter\n");
+        }
+
+        [Fact]
+        public void PickedScanEngineGoesToTheRegistryAndTheServerGetsTheScanners()
+        {
+            WriteScannersIni();
+            using (ServerSession session = new ServerSession())
+            {
+                TwListBox engines = (TwListBox)Helpers.Find(session.Form, "scanEngineList");
+                engines.Refresh();
+                int row = engines.ItemIndexOf("V3.0");
+                Helpers.Raise(engines, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 50, 35 + row * 28 + 14, 0));
+
+                Assert.Equal("V3.0", Value("", "ScanEngine"));
+                Assert.Equal("scannerlistCanon LiDE|HP ScanJet", session.Receive());
+                Assert.Equal("tsscanlist", session.Receive());
+            }
+        }
+
+        [Fact]
+        public void ScanEngineIsV20UnlessSetToAnotherKnownOne()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(TSScanKey, false);
+            Assert.Equal("V2.0", Functions.GetScanEngine());
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(TSScanKey))
+            {
+                key.SetValue("ScanEngine", "V2.5");
+                Assert.Equal("V2.5", Functions.GetScanEngine());
+                key.SetValue("ScanEngine", "V9.9");
+                Assert.Equal("V2.0", Functions.GetScanEngine());
+            }
+        }
+
+        [Fact]
+        public void ScanOptionsGoToScanOptionsIniAndTopMostFollows()
+        {
+            using (ServerSession session = new ServerSession())
+            {
+                session.Send("scanoptionscolor=gray;resolution=300;filename=scan=1.pdf;settopmost=true");
+                Assert.True(Helpers.PumpUntil(() => session.Form.TopMost));
+
+                IniFile options = new IniFile(Path.Combine(Profile, "ScanOptions.ini"));
+                Assert.Equal("gray", options.IniReadValue("scanoptions", "color"));
+                Assert.Equal("300", options.IniReadValue("scanoptions", "resolution"));
+                Assert.Equal("scan=1.pdf", options.IniReadValue("scanoptions", "filename"));
+                Assert.Equal("true", options.IniReadValue("scanoptions", "scan"));
+                Assert.True(frmMain.settopmost);
+
+                session.Send("scanoptionssettopmost=false");
+                Assert.True(Helpers.PumpUntil(() => !session.Form.TopMost));
+            }
+        }
+
+        [Fact]
+        public void SelectedScannerGoesToScannersIniAndItsSettingsGoBack()
+        {
+            WriteScannersIni();
+            using (ServerSession session = new ServerSession())
+            {
+                session.Send("selectscannerHP ScanJet");
+                Assert.Equal("resolutions150|300", session.Receive());
+                Assert.Equal("pagesizesA4|Letter", session.Receive());
+                Assert.Equal("HP ScanJet", new IniFile(Path.Combine(Profile, "Scanners.ini")).IniReadValue("SelectedScanner", "scanner"));
+            }
+        }
+
+        [Fact]
+        public void ScannerListRequestIsAnswered()
+        {
+            WriteScannersIni();
+            using (ServerSession session = new ServerSession())
+            {
+                session.Send("scannerlist");
+                Assert.Equal("scannerlistCanon LiDE|HP ScanJet", session.Receive());
+            }
+        }
+
+        [Fact]
+        public void CancelFromTheButtonOrTheServerChangesTwainCancel()
+        {
+            using (ServerSession session = new ServerSession())
+            {
+                object before = Value(@"\TwainCancel", "cancel");
+                ((Button)Helpers.Find(session.Form, "cancelButton")).PerformClick();
+                object afterButton = Value(@"\TwainCancel", "cancel");
+                Assert.NotNull(afterButton);
+                Assert.NotEqual(before, afterButton);
+
+                session.Send("cancelscan");
+                Assert.True(Helpers.PumpUntil(() => !afterButton.Equals(Value(@"\TwainCancel", "cancel"))));
+            }
+        }
+
+        [Fact]
+        public void ScanProgressReachesTheServerAndIsDeleted()
+        {
+            using (ServerSession session = new ServerSession())
+            {
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(TSScanKey + @"\TwainProgress", true))
+                {
+                    key.SetValue("progress", "42");
+                }
+                Assert.Equal("scanningupdate42", session.Receive());
+                Assert.True(Helpers.PumpUntil(() => Value(@"\TwainProgress", "progress") == null));
+            }
+        }
+
+        [Fact]
+        public void TempFileAndInstallDirRules()
+        {
+            string first = Functions.tempfile("scan.pdf");
+            string second = Functions.tempfile("scan.pdf");
+            Assert.StartsWith(Path.GetTempPath() + @"tsscan\", first);
+            Assert.EndsWith("scan.pdf", first);
+            Assert.True(Directory.Exists(Path.GetDirectoryName(first)));
+            Assert.NotEqual(first, second);
+
+            string programFiles = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
+            try
+            {
+                Environment.SetEnvironmentVariable("ProgramFiles(x86)", @"C:\Program Files (x86)");
+                Assert.Equal(@"C:\Program Files (x86)\TerminalWorks\TSScan\engine.exe", Functions.installdir("engine.exe"));
+                Environment.SetEnvironmentVariable("ProgramFiles(x86)", null);
+                Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\TerminalWorks\TSScan\engine.exe", Functions.installdir("engine.exe"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ProgramFiles(x86)", programFiles);
+            }
+        }
+
+        [Fact]
+        public void FileIsOpenOrReadOnlyUnlessFree()
+        {
+            string file = Path.Combine(Helpers.TempDir(), "scan.pdf");
+            File.WriteAllText(file, "%PDF");
+            Assert.False(Functions.isFileOpenOrReadOnly(file));
+
+            using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.True(Functions.isFileOpenOrReadOnly(file));
+            }
+
+            File.SetAttributes(file, FileAttributes.ReadOnly);
+            Assert.True(Functions.isFileOpenOrReadOnly(file));
+        }
+
+        [Fact]
+        public void ProfileLocationIsTheTSScanFolderOfApplicationData()
+        {
+            string expected = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\TSScan\";
+            Assert.Equal(expected, Functions.profilelocation("root"));
+            Assert.Equal(expected, Functions.profilelocation(""));
+        }
+    }
+}

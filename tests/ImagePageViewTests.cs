@@ -14,19 +14,27 @@ namespace Tests
 {
     public class ImagePageViewTests
     {
-        /// <summary>The caller's document manager: images kept in memory (no PDF support).</summary>
+        /// <summary>The caller's document manager: images kept in memory; every PDF has two pages, page n being n*10 pixels wide at 72 dpi.</summary>
         class MemoryDocumentManager : IDocumentManager
         {
             public Dictionary<string, byte[]> Objects = new Dictionary<string, byte[]>();
+            public List<string> Released = new List<string>();
 
             public byte[] GetObject(string key) { lock (Objects) return Objects[key]; }
             public void SetObject(string key, byte[] data) { lock (Objects) Objects[key] = data; }
             public void DeleteObject(string key) { lock (Objects) Objects.Remove(key); }
             public bool ContainsKey(string key) { lock (Objects) return Objects.ContainsKey(key); }
-            public int GetNumberOfPages(string pdfFile) { throw new NotSupportedException(); }
-            public byte[] ExtractPage(string pdfFile, int pageNum, int resolution) { throw new NotSupportedException(); }
-            public byte[] GetThumbnailFromFile(string pdfFile, int pageNum, int width, int height) { throw new NotSupportedException(); }
-            public void ReleaseDocument(string pdfFile) { }
+            public int GetNumberOfPages(string pdfFile) { return 2; }
+            public byte[] ExtractPage(string pdfFile, int pageNum, int resolution) { return Png(pageNum * 10 * resolution / 72, 20); }
+            public byte[] GetThumbnailFromFile(string pdfFile, int pageNum, int width, int height) { return Png(width, height / 2); }
+            public void ReleaseDocument(string pdfFile) { lock (Released) Released.Add(pdfFile); }
+
+            static byte[] Png(int width, int height)
+            {
+                MemoryStream stream = new MemoryStream();
+                Helpers.Filled(width, height, Color.Green).Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                return stream.ToArray();
+            }
         }
 
         static PictureBox[] Thumbnails(Control view)
@@ -90,6 +98,29 @@ namespace Tests
             Click(view, "deleteAllButton");
             Assert.Equal(0, counts.Last());
             Assert.Empty(documents.Objects);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void PdfPagesComeThroughTheDocumentManager()
+        {
+            MemoryDocumentManager documents = new MemoryDocumentManager();
+            TwImagePageView view = new TwImagePageView();
+            view.DocumentManager = documents;
+            view.PDFResolution = 144;
+            List<IImageInfo> handedOn = null;
+            view.OnAddSelected += (s, e) => handedOn = e.Images;
+            Form form = Helpers.Show(view, 1000, 700);
+
+            view.AddFiles(new string[] { "/scans/letter.pdf" });
+            Assert.True(Helpers.PumpUntil(() => documents.Released.Count == 1));
+            Assert.Equal(2, view.ImageCount);
+            Assert.True(Helpers.PumpUntil(() => Thumbnails(view).All(t => t.BackgroundImage.Width > t.BackgroundImage.Height)));
+
+            Click(view, "selectAllButton");
+            Click(view, "customButton");
+            Assert.Equal(new Size(10 * 2, 20), handedOn[0].GetImage().Size);
+            Assert.Equal(new Size(20 * 2, 20), handedOn[1].GetImage().Size);
             form.Dispose();
         }
     }

@@ -1,8 +1,10 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using BelreTo.Controls;
 using Ini;
@@ -12,26 +14,37 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The program's window, connected to a TcpListener that stands for the TSScan server.</summary>
-    sealed class ServerSession : IDisposable
+    /// <summary>
+    /// The program, started by its own Main on a thread of its own, connected to a TcpListener that stands for the TSScan server.
+    /// </summary>
+    public sealed class RunningClient : IDisposable
     {
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(ConfigurationManager.AppSettings["ServerPort"]));
         private readonly TcpClient client;
         private readonly StreamReader reader;
         private readonly StreamWriter writer;
-        public readonly frmMain Form = new frmMain();
+        public readonly frmMain Form;
 
-        public ServerSession()
+        public RunningClient()
         {
             listener.Start();
-            Form.Show();
+            Thread program = new Thread(() => typeof(frmMain).Assembly.EntryPoint.Invoke(null, null));
+            program.SetApartmentState(ApartmentState.STA);
+            program.Start();
             Assert.True(Helpers.PumpUntil(() => listener.Pending()));
             client = listener.AcceptTcpClient();
             client.ReceiveTimeout = 10000;
             reader = new StreamReader(client.GetStream());
             writer = new StreamWriter(client.GetStream());
             writer.AutoFlush = true;
-            Assert.True(Helpers.PumpUntil(() => !((TwPageView)Helpers.Find(Form, "pageView")).ShowLoadingBar));
+            Form = Application.OpenForms.OfType<frmMain>().Single();
+            Assert.True(Helpers.PumpUntil(() => !OnWindow(() => ((TwPageView)Helpers.Find(Form, "pageView")).ShowLoadingBar)));
+        }
+
+        /// <summary>Runs the function on the window's thread, as its events run.</summary>
+        public T OnWindow<T>(Func<T> function)
+        {
+            return (T)Form.Invoke(function);
         }
 
         public void Send(string message)
@@ -46,16 +59,22 @@ namespace Tests
 
         public void Dispose()
         {
-            Form.Dispose();
+            Form.Invoke(new Action(Form.Close));
             client.Close();
             listener.Stop();
         }
     }
 
-    public class ClientTests
+    public class ClientTests : IClassFixture<RunningClient>
     {
         const string TSScanKey = @"Software\QuaroRio\TSScan";
         static readonly string Profile = Functions.profilelocation("root");
+        private readonly RunningClient session;
+
+        public ClientTests(RunningClient session)
+        {
+            this.session = session;
+        }
 
         static object Value(string subKey, string name)
         {
@@ -76,26 +95,27 @@ namespace Tests
         public void PickedScanEngineGoesToTheRegistryAndTheServerGetsTheScanners()
         {
             WriteScannersIni();
-            using (ServerSession session = new ServerSession())
+            session.OnWindow(() =>
             {
                 TwListBox engines = (TwListBox)Helpers.Find(session.Form, "scanEngineList");
                 engines.Refresh();
                 int row = engines.ItemIndexOf("V3.0");
                 Helpers.Raise(engines, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 50, 35 + row * 28 + 14, 0));
+                return row;
+            });
 
-                Assert.Equal("V3.0", Value("", "ScanEngine"));
-                Assert.Equal("scannerlistCanon LiDE|HP ScanJet", session.Receive());
-                Assert.Equal("tsscanlist", session.Receive());
-            }
+            Assert.Equal("V3.0", Value("", "ScanEngine"));
+            Assert.Equal("scannerlistCanon LiDE|HP ScanJet", session.Receive());
+            Assert.Equal("tsscanlist", session.Receive());
         }
 
         [Fact]
         public void ScanEngineIsV20UnlessSetToAnotherKnownOne()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(TSScanKey, false);
-            Assert.Equal("V2.0", Functions.GetScanEngine());
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(TSScanKey))
             {
+                key.DeleteValue("ScanEngine", false);
+                Assert.Equal("V2.0", Functions.GetScanEngine());
                 key.SetValue("ScanEngine", "V2.5");
                 Assert.Equal("V2.5", Functions.GetScanEngine());
                 key.SetValue("ScanEngine", "V9.9");
@@ -106,75 +126,60 @@ namespace Tests
         [Fact]
         public void ScanOptionsGoToScanOptionsIniAndTopMostFollows()
         {
-            using (ServerSession session = new ServerSession())
-            {
-                session.Send("scanoptionscolor=gray;resolution=300;filename=scan=1.pdf;settopmost=true");
-                Assert.True(Helpers.PumpUntil(() => session.Form.TopMost));
+            session.Send("scanoptionscolor=gray;resolution=300;filename=scan=1.pdf;settopmost=true");
+            Assert.True(Helpers.PumpUntil(() => session.OnWindow(() => session.Form.TopMost)));
 
-                IniFile options = new IniFile(Path.Combine(Profile, "ScanOptions.ini"));
-                Assert.Equal("gray", options.IniReadValue("scanoptions", "color"));
-                Assert.Equal("300", options.IniReadValue("scanoptions", "resolution"));
-                Assert.Equal("scan=1.pdf", options.IniReadValue("scanoptions", "filename"));
-                Assert.Equal("true", options.IniReadValue("scanoptions", "scan"));
-                Assert.True(frmMain.settopmost);
+            IniFile options = new IniFile(Path.Combine(Profile, "ScanOptions.ini"));
+            Assert.Equal("gray", options.IniReadValue("scanoptions", "color"));
+            Assert.Equal("300", options.IniReadValue("scanoptions", "resolution"));
+            Assert.Equal("scan=1.pdf", options.IniReadValue("scanoptions", "filename"));
+            Assert.Equal("true", options.IniReadValue("scanoptions", "scan"));
+            Assert.True(frmMain.settopmost);
 
-                session.Send("scanoptionssettopmost=false");
-                Assert.True(Helpers.PumpUntil(() => !session.Form.TopMost));
-            }
+            session.Send("scanoptionssettopmost=false");
+            Assert.True(Helpers.PumpUntil(() => !session.OnWindow(() => session.Form.TopMost)));
         }
 
         [Fact]
         public void SelectedScannerGoesToScannersIniAndItsSettingsGoBack()
         {
             WriteScannersIni();
-            using (ServerSession session = new ServerSession())
-            {
-                session.Send("selectscannerHP ScanJet");
-                Assert.Equal("resolutions150|300", session.Receive());
-                Assert.Equal("pagesizesA4|Letter", session.Receive());
-                Assert.Equal("HP ScanJet", new IniFile(Path.Combine(Profile, "Scanners.ini")).IniReadValue("SelectedScanner", "scanner"));
-            }
+            session.Send("selectscannerHP ScanJet");
+            Assert.Equal("resolutions150|300", session.Receive());
+            Assert.Equal("pagesizesA4|Letter", session.Receive());
+            Assert.Equal("HP ScanJet", new IniFile(Path.Combine(Profile, "Scanners.ini")).IniReadValue("SelectedScanner", "scanner"));
         }
 
         [Fact]
         public void ScannerListRequestIsAnswered()
         {
             WriteScannersIni();
-            using (ServerSession session = new ServerSession())
-            {
-                session.Send("scannerlist");
-                Assert.Equal("scannerlistCanon LiDE|HP ScanJet", session.Receive());
-            }
+            session.Send("scannerlist");
+            Assert.Equal("scannerlistCanon LiDE|HP ScanJet", session.Receive());
         }
 
         [Fact]
         public void CancelFromTheButtonOrTheServerChangesTwainCancel()
         {
-            using (ServerSession session = new ServerSession())
-            {
-                object before = Value(@"\TwainCancel", "cancel");
-                ((Button)Helpers.Find(session.Form, "cancelButton")).PerformClick();
-                object afterButton = Value(@"\TwainCancel", "cancel");
-                Assert.NotNull(afterButton);
-                Assert.NotEqual(before, afterButton);
+            object before = Value(@"\TwainCancel", "cancel");
+            session.OnWindow(() => { ((Button)Helpers.Find(session.Form, "cancelButton")).PerformClick(); return 0; });
+            object afterButton = Value(@"\TwainCancel", "cancel");
+            Assert.NotNull(afterButton);
+            Assert.NotEqual(before, afterButton);
 
-                session.Send("cancelscan");
-                Assert.True(Helpers.PumpUntil(() => !afterButton.Equals(Value(@"\TwainCancel", "cancel"))));
-            }
+            session.Send("cancelscan");
+            Assert.True(Helpers.PumpUntil(() => !afterButton.Equals(Value(@"\TwainCancel", "cancel"))));
         }
 
         [Fact]
         public void ScanProgressReachesTheServerAndIsDeleted()
         {
-            using (ServerSession session = new ServerSession())
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(TSScanKey + @"\TwainProgress", true))
             {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(TSScanKey + @"\TwainProgress", true))
-                {
-                    key.SetValue("progress", "42");
-                }
-                Assert.Equal("scanningupdate42", session.Receive());
-                Assert.True(Helpers.PumpUntil(() => Value(@"\TwainProgress", "progress") == null));
+                key.SetValue("progress", "42");
             }
+            Assert.Equal("scanningupdate42", session.Receive());
+            Assert.True(Helpers.PumpUntil(() => Value(@"\TwainProgress", "progress") == null));
         }
 
         [Fact]

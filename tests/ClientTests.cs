@@ -20,9 +20,9 @@ namespace Tests
     public sealed class RunningClient : IDisposable
     {
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(ConfigurationManager.AppSettings["ServerPort"]));
-        private readonly TcpClient client;
-        private readonly StreamReader reader;
-        private readonly StreamWriter writer;
+        private TcpClient client;
+        private StreamReader reader;
+        private StreamWriter writer;
         public readonly frmMain Form;
 
         public RunningClient()
@@ -31,14 +31,31 @@ namespace Tests
             Thread program = new Thread(() => typeof(frmMain).Assembly.EntryPoint.Invoke(null, null));
             program.SetApartmentState(ApartmentState.STA);
             program.Start();
+            Assert.True(Helpers.PumpUntil(() => Application.OpenForms.OfType<frmMain>().Any()));
+            Form = Application.OpenForms.OfType<frmMain>().Single();
+            Accept();
+        }
+
+        /// <summary>Accepts the window's connection; it stops waiting for the server.</summary>
+        public void Accept()
+        {
             Assert.True(Helpers.PumpUntil(() => listener.Pending()));
             client = listener.AcceptTcpClient();
             client.ReceiveTimeout = 10000;
             reader = new StreamReader(client.GetStream());
             writer = new StreamWriter(client.GetStream());
             writer.AutoFlush = true;
-            Form = Application.OpenForms.OfType<frmMain>().Single();
-            Assert.True(Helpers.PumpUntil(() => !OnWindow(() => ((TwPageView)Helpers.Find(Form, "pageView")).ShowLoadingBar)));
+            Assert.True(Helpers.PumpUntil(() => !Waiting()));
+        }
+
+        public bool Waiting()
+        {
+            return OnWindow(() => ((TwPageView)Helpers.Find(Form, "pageView")).ShowLoadingBar);
+        }
+
+        public void Disconnect()
+        {
+            client.Close();
         }
 
         /// <summary>Runs the function on the window's thread, as its events run.</summary>
@@ -180,6 +197,18 @@ namespace Tests
             }
             Assert.Equal("scanningupdate42", session.Receive());
             Assert.True(Helpers.PumpUntil(() => Value(@"\TwainProgress", "progress") == null));
+        }
+
+        [Fact]
+        public void WaitsForTheServerAgainWhenItGoesAway()
+        {
+            session.Disconnect();
+            Assert.True(Helpers.PumpUntil(() => session.Waiting()));
+            frmMain.communication("nobody hears this");
+
+            session.Accept();
+            session.Send("scannerlist");
+            Assert.StartsWith("scannerlist", session.Receive());
         }
 
         [Fact]

@@ -128,8 +128,11 @@ namespace TSscan_Client
 
         private void ShowWaiting(bool waiting)
         {
-            pageView.ShowLoadingBar = waiting;
-            pageView.Invalidate();
+            if (pageView.ShowLoadingBar != waiting)
+            {
+                pageView.ShowLoadingBar = waiting;
+                pageView.Invalidate();
+            }
         }
 
         private void Receive(string message)

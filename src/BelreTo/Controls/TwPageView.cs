@@ -577,6 +577,7 @@ namespace BelreTo.Controls
         private void StartAnimationLoop()
         {
             animationLoop.Interval = 5;
+            animationLoop.Tick -= new EventHandler(AnimationLoop_Tick);
             animationLoop.Tick += new EventHandler(AnimationLoop_Tick);
             animationLoop.Start();
         }

@@ -35,7 +35,6 @@ namespace Tests
             form.ClientSize = new Size(width, height);
             form.Controls.Add(control);
             form.Show();
-            PumpUntil(() => true);
             Application.DoEvents();
             return form;
         }

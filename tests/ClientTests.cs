@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -191,9 +192,15 @@ namespace Tests
         [Fact]
         public void ScanProgressReachesTheServerAndIsDeleted()
         {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(TSScanKey + @"\TwainProgress", true))
+            // the scan engine writes its progress from a process of its own (Mono's C# shell stands in for it)
+            ProcessStartInfo engine = new ProcessStartInfo("csharp");
+            engine.UseShellExecute = false;
+            engine.RedirectStandardInput = true;
+            using (Process process = Process.Start(engine))
             {
-                key.SetValue("progress", "42");
+                process.StandardInput.WriteLine(@"Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@""" + TSScanKey + @"\TwainProgress"").SetValue(""progress"", ""42"");");
+                process.StandardInput.Close();
+                process.WaitForExit();
             }
             Assert.Equal("scanningupdate42", session.Receive());
             Assert.True(Helpers.PumpUntil(() => Value(@"\TwainProgress", "progress") == null));

@@ -11,11 +11,13 @@ namespace TSscan_Client
 
         public RegMon()
         {
-            if (Registry.CurrentUser.OpenSubKey(@"Software\QuaroRio\TSScan\TwainProgress", true) == null)
+            RegistryKey progressKey = Registry.CurrentUser.OpenSubKey(@"Software\QuaroRio\TSScan\TwainProgress", true);
+            if (progressKey == null)
                 {
-                    Registry.CurrentUser.CreateSubKey(@"Software\QuaroRio\TSScan\TwainProgress");
+                    progressKey = Registry.CurrentUser.CreateSubKey(@"Software\QuaroRio\TSScan\TwainProgress");
 
                 }
+            progressKey.Close();
             TwainRegistryChange.RegChanged += new EventHandler(TwainRegistryChange_Check);
             TwainRegistryChange.Start();
         }

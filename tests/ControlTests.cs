@@ -75,6 +75,21 @@ namespace Tests
             Assert.Equal(new string[] { "a", "b" }, list.Items);
             Assert.Equal(new string[] { "b" }, list.CheckedItems());
             Assert.Equal(-1, list.SelectedIndex);
+
+            // the checks of the items after a removed one move with their items
+            list.RemoveItem(0);
+            Assert.Equal(new string[] { "b" }, list.CheckedItems());
+
+            // items added past the visible rows get a scroll bar, and selecting the last scrolls no further than it goes
+            VScrollBar scrollBar = list.Controls.OfType<VScrollBar>().Single();
+            Assert.False(scrollBar.Visible);
+            for (int i = 0; i < 7; i++)
+            {
+                list.AddItem("item" + i);
+            }
+            Assert.True(scrollBar.Visible);
+            list.SelectedIndex = 7;
+            Assert.Equal(scrollBar.Maximum, scrollBar.Value);
             form.Dispose();
         }
 
@@ -104,6 +119,16 @@ namespace Tests
             page.FooterVisible = false;
             Assert.False(footer.Visible);
             page.FooterVisible = true;
+
+            // the loading text stands on one line above the loading circles, below the header
+            page.LoadingText = "WAITING FOR CONNECTION";
+            page.ShowLoadingBar = true;
+            Bitmap drawn = new Bitmap(page.Width, page.Height);
+            page.DrawToBitmap(drawn, new Rectangle(Point.Empty, page.Size));
+            int textRows = Enumerable.Range(page.Height / 4, page.Height / 4 - 10)
+                .Count(y => Enumerable.Range(0, page.Width).Any(x => drawn.GetPixel(x, y).ToArgb() != page.BackColor.ToArgb()));
+            Assert.InRange(textRows, 1, page.Font.Height);
+            page.ShowLoadingBar = false;
 
             // narrower than its minimum width the footer hides itself
             form.ClientSize = new Size(300, 400);
@@ -151,7 +176,7 @@ namespace Tests
             Helpers.Raise(Helpers.Find(form, "sideButtonsecond"), "OnClick", EventArgs.Empty);
             Assert.Equal(1, tabs.SelectedIndex);
             Assert.Equal(new List<object> { "second" }, clicked);
-            form.Hide(); // not disposed: TwTabControl.DestroyHandle needs its parent, which Mono has taken away by then
+            form.Dispose();
         }
 
         [Fact]

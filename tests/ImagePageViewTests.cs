@@ -51,8 +51,8 @@ namespace Tests
         [Fact]
         public void AddsSelectsRotatesHandsOnAndDeletesImages()
         {
-            string png = Path.Combine(Helpers.TempDir(), "wide.png");
-            Helpers.Filled(40, 20, Color.Red).Save(png);
+            string bmp = Path.Combine(Helpers.TempDir(), "wide.bmp");
+            Helpers.Filled(40, 20, Color.Red).Save(bmp, System.Drawing.Imaging.ImageFormat.Bmp);
             MemoryDocumentManager documents = new MemoryDocumentManager();
             TwImagePageView view = new TwImagePageView();
             view.DocumentManager = documents;
@@ -65,8 +65,8 @@ namespace Tests
             Form form = Helpers.Show(view, 1000, 700);
 
             // a TIFF page is a thumbnail of its own; the image file loads in the background
-            view.AddFiles(new string[] { png, Helpers.Tiff });
-            Assert.True(Helpers.PumpUntil(() => documents.ContainsKey(png)));
+            view.AddFiles(new string[] { bmp, Helpers.Tiff });
+            Assert.True(Helpers.PumpUntil(() => documents.ContainsKey(bmp)));
             Assert.Equal(3, view.ImageCount);
             Assert.Equal(3, counts.Last());
             PictureBox[] thumbnails = Thumbnails(view);

@@ -21,6 +21,9 @@ namespace Tests
             Assert.Equal(new Size(100, 100), framed.Size);
             Assert.Equal(Color.White.ToArgb(), framed.GetPixel(50, 5).ToArgb());
             Assert.Equal(Color.Red.ToArgb(), framed.GetPixel(50, 50).ToArgb());
+
+            // an image without a resolution (a new Bitmap under Mono, as a BMP file is) is framed too
+            Assert.Equal(new Size(100, 100), TwUtil.ResizeImageWithAspect(new Bitmap(20, 10), 100, 100, System.Drawing.Imaging.PixelFormat.Format32bppArgb).Size);
         }
 
         [Fact]

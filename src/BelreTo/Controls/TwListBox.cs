@@ -98,7 +98,7 @@ namespace BelreTo.Controls
 
 				if (!IsItemVisible(itemList.Count - 1) && _selectedIndex > -1)
 				{
-					vScroll.Value = _selectedIndex;
+					vScroll.Value = Math.Min(_selectedIndex, vScroll.Maximum);
 				}
 				Invalidate();
 			}
@@ -361,7 +361,7 @@ namespace BelreTo.Controls
 		{
 			itemList.Add(itemText);
 			_selectedIndex = -1;
-			Update();
+			UpdateScrollBar();
 			if (IsItemVisible(itemList.Count - 1))
 			{
 				Invalidate();
@@ -457,6 +457,14 @@ namespace BelreTo.Controls
 			if (itemCheckDict.ContainsKey(index))
 			{
 				itemCheckDict.Remove(index);
+			}
+			for (int i = index + 1; i <= itemList.Count; i++)
+			{
+				if (itemCheckDict.ContainsKey(i))
+				{
+					itemCheckDict[i - 1] = itemCheckDict[i];
+					itemCheckDict.Remove(i);
+				}
 			}
 		}
 

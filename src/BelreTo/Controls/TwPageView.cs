@@ -549,11 +549,11 @@ namespace BelreTo.Controls
             Size size = new Size(50, 20); // bounding box size
 
             // Calculate text height
-            size = TextRenderer.MeasureText(graphics, this.LoadingText, this.Font, size, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            size = TextRenderer.MeasureText(graphics, this.LoadingText, this.Font, size, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
 
             Rectangle stringRectangle = new Rectangle(this.Width / 2 - size.Width / 2, this.Height / 2 - size.Height - 10, size.Width, size.Height);
 
-            TextRenderer.DrawText(graphics, this.LoadingText, this.Font, stringRectangle, SystemColors.GrayText, this.BackColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(graphics, this.LoadingText, this.Font, stringRectangle, SystemColors.GrayText, this.BackColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
         }
 
         private void DrawLoading(Graphics graphics)

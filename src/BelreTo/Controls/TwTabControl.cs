@@ -186,7 +186,10 @@ namespace BelreTo.Controls
         {
             base.DestroyHandle();
 
-            this.Parent.Controls.Remove(this.mainPanel);
+            if (this.Parent != null)
+            {
+                this.Parent.Controls.Remove(this.mainPanel);
+            }
         }
 
         protected override void OnHandleCreated(EventArgs e)

@@ -238,7 +238,10 @@ namespace BelreTo.Utils
                     int destHeight = (int)(sourceHeight * nPercent);
 
                     bmPhoto = new Bitmap(Width, Height, pixelFormat);
-                    bmPhoto.SetResolution(imgPhoto.HorizontalResolution, imgPhoto.VerticalResolution);
+                    if (imgPhoto.HorizontalResolution > 0 && imgPhoto.VerticalResolution > 0)
+                    {
+                        bmPhoto.SetResolution(imgPhoto.HorizontalResolution, imgPhoto.VerticalResolution);
+                    }
 
                     Graphics grPhoto = Graphics.FromImage(bmPhoto);
                     grPhoto.Clear(Color.White);

@@ -245,6 +245,12 @@ namespace DalbeDor
                 string xmlConfig = GetLanguageRootDir(productID) + "\\" + "config.xml";
                 string xmlConfig2 = Directory.GetParent(ThisAssemblyDirectory).FullName + "\\" + "config.xml";
 
+                // TSPrint Client sets its language in the parent directory's config
+                if (productID == RegistryLanguageProductId.TSPrintClient && File.Exists(xmlConfig2))
+                {
+                    xmlConfig = xmlConfig2;
+                }
+
                 if (File.Exists(xmlConfig))
                 {
                     XmlDocument doc = new XmlDocument();
@@ -562,8 +568,8 @@ namespace DalbeDor
 
             if (!silent)
             {
-                MessageBox.Show("Default language generated. Copy this file to installer lookup dir.\n\nLocation: " + new FileInfo("en-EN.xml").FullName, "Language generator", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                Process.Start("explorer.exe", "/select, " + new FileInfo("en-EN.xml").FullName);
+                MessageBox.Show("Default language generated. Copy this file to installer lookup dir.\n\nLocation: " + new FileInfo(mergetoXMLFullName).FullName, "Language generator", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                Process.Start("explorer.exe", "/select, " + new FileInfo(mergetoXMLFullName).FullName);
             }
 
         }

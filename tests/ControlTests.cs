@@ -43,6 +43,12 @@ namespace Tests
             button.Enabled = false;
             button.DrawToBitmap(drawn, new Rectangle(Point.Empty, button.Size));
             Assert.NotEqual(Color.Red.ToArgb(), drawn.GetPixel(button.Width / 2, 10).ToArgb());
+
+            // a new text is told to those who listen, a binding among them
+            List<string> texts = new List<string>();
+            button.TextChanged += (s, e) => texts.Add(button.Text);
+            button.Text = "Stop";
+            Assert.Equal(new List<string> { "Stop" }, texts);
             form.Dispose();
         }
 

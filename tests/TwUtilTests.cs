@@ -56,6 +56,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TransparentControlShowsTheSiblingBehindIt()
+        {
+            System.Windows.Forms.Panel parent = new System.Windows.Forms.Panel { Size = new Size(200, 200) };
+            System.Windows.Forms.Control control = new System.Windows.Forms.Control { Bounds = new Rectangle(10, 10, 60, 60) };
+            parent.Controls.Add(control);
+            parent.Controls.Add(new System.Windows.Forms.Panel { Bounds = new Rectangle(0, 0, 50, 50), BackColor = Color.Red });
+
+            Bitmap drawn = Helpers.Filled(60, 60, Color.White);
+            using (Graphics g = Graphics.FromImage(drawn))
+            {
+                TwUtil.MakeTransparentControl(control, g);
+            }
+            Assert.Equal(Color.Red.ToArgb(), drawn.GetPixel(5, 5).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), drawn.GetPixel(45, 45).ToArgb());
+        }
+
+        [Fact]
         public void DefaultStyleFontIsSegoeUI()
         {
             Assert.Equal("Segoe UI", new TwDefaultStyle().GetFontFamily().Name);

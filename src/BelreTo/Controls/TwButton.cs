@@ -86,6 +86,9 @@ namespace BelreTo.Controls
         #region Private methods
 
         private void InitializeBorderBrush() {
+            if (borderBrush != null) {
+                borderBrush.Dispose();
+            }
             if (confirmButtonStyle) {
                 borderBrush = new SolidBrush(Color.DarkSlateBlue);
             }
@@ -155,6 +158,14 @@ namespace BelreTo.Controls
             if (isMouseOver == true) {
                 this.PaintBorder(e);
             }
+        }
+
+        protected override void Dispose(bool disposing) {
+
+            if (disposing && borderBrush != null) {
+                borderBrush.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         protected override void OnMouseLeave(EventArgs e) {

@@ -51,6 +51,8 @@ namespace BelreTo.Controls
             set
             {
                 this.buttonText = value;
+                this.OnTextChanged(EventArgs.Empty);
+                this.Invalidate();
             }
         }
 
@@ -72,6 +74,7 @@ namespace BelreTo.Controls
             set
             {
                 this.buttonImage = value;
+                this.Invalidate();
             }
         }
 

@@ -199,6 +199,10 @@ namespace BelreTo.Controls
         {
             this.TwStyle = twStyle;
             customFooterButton.SetTwStyle(twStyle);
+            TitleFont.Dispose();
+            StatusFont.Dispose();
+            brush.Dispose();
+            pen.Dispose();
             TitleFont = new Font(TwStyle.GetFontFamily(), 18f);
             StatusFont = new Font(TwStyle.GetFontFamily(), 9f);
             progressColor = new TwDefaultStyle().GetControlHighlightColor();
@@ -515,12 +519,11 @@ namespace BelreTo.Controls
             else if (numLines > 3)    // smallest for more than three lines
                 fontSize = 9;
 
-            Font scaledFont;
-
             // Title
-            scaledFont = new Font(TitleFont.FontFamily, fontSize, TitleFont.Style);
-
-            TextRenderer.DrawText(e.Graphics, this.TitleText, scaledFont, r, Color.White, f);
+            using (Font scaledFont = new Font(TitleFont.FontFamily, fontSize, TitleFont.Style))
+            {
+                TextRenderer.DrawText(e.Graphics, this.TitleText, scaledFont, r, Color.White, f);
+            }
         }
 
         private void DrawHeader(PaintEventArgs e)

@@ -200,8 +200,11 @@ namespace BelreTo.Controls
         protected override void CreateHandle()
         {
             base.CreateHandle();
+            this.mainPanel.Paint -= new PaintEventHandler(this.MainPanel_Paint);
             this.mainPanel.Paint += new PaintEventHandler(this.MainPanel_Paint);
+            this.mainPanel.Resize -= new EventHandler(this.MainPanel_Resize);
             this.mainPanel.Resize += new EventHandler(this.MainPanel_Resize);
+            this.mainPanel.LocationChanged -= new EventHandler(this.MainPanel_LocationChanged);
             this.mainPanel.LocationChanged += new EventHandler(this.MainPanel_LocationChanged);
             this.mainPanel.BackColor = style.GetControlForeColor();
             if (this.Parent != null)
@@ -480,7 +483,15 @@ namespace BelreTo.Controls
             if (loc != this.Location)
                 this.Location = loc;
 
-            this.mainPanel.Region = new Region(this.GetMainPanelRegion());
+            Region oldRegion = this.mainPanel.Region;
+            using (GraphicsPath mainPanelPath = this.GetMainPanelRegion())
+            {
+                this.mainPanel.Region = new Region(mainPanelPath);
+            }
+            if (oldRegion != null)
+            {
+                oldRegion.Dispose();
+            }
             this.UpdateBottomButtonsLocation();
         }
 

@@ -243,21 +243,26 @@ namespace BelreTo.Utils
                         bmPhoto.SetResolution(imgPhoto.HorizontalResolution, imgPhoto.VerticalResolution);
                     }
 
-                    Graphics grPhoto = Graphics.FromImage(bmPhoto);
-                    grPhoto.Clear(Color.White);
-                    grPhoto.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bilinear;
-                    grPhoto.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighSpeed;
+                    using (Graphics grPhoto = Graphics.FromImage(bmPhoto))
+                    {
+                        grPhoto.Clear(Color.White);
+                        grPhoto.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bilinear;
+                        grPhoto.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighSpeed;
 
-                    grPhoto.DrawImage(imgPhoto,
-                        new Rectangle(destX, destY, destWidth, destHeight),
-                        new Rectangle(sourceX, sourceY, sourceWidth, sourceHeight),
-                        GraphicsUnit.Pixel);
-                    grPhoto.Dispose();
+                        grPhoto.DrawImage(imgPhoto,
+                            new Rectangle(destX, destY, destWidth, destHeight),
+                            new Rectangle(sourceX, sourceY, sourceWidth, sourceHeight),
+                            GraphicsUnit.Pixel);
+                    }
 
                     GC.Collect();
                 }
                 catch (OutOfMemoryException)
                 {
+                    if (bmPhoto != null)
+                    {
+                        bmPhoto.Dispose();
+                    }
                     bmPhoto = null;
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
@@ -289,10 +294,10 @@ namespace BelreTo.Utils
                     {
                         if (bitmap == null)
                         {
-                            bitmap = new Bitmap(control.Width, control.Height);
+                            bitmap = new Bitmap(parent.Width, parent.Height);
                         }
 
-                        c.DrawToBitmap(bitmap, new Rectangle(new Point(20, 20), control.Size));
+                        c.DrawToBitmap(bitmap, c.Bounds);
                     }
                 }
                 catch (Exception)

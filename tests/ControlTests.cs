@@ -96,6 +96,41 @@ namespace Tests
             Assert.True(scrollBar.Visible);
             list.SelectedIndex = 7;
             Assert.Equal(scrollBar.Maximum, scrollBar.Value);
+
+            // replaced by items that all fit, the list shows them from the first again
+            list.Items = new string[] { "x", "y" };
+            list.Refresh();
+            Helpers.Raise(list, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 50, 14, 0));
+            Assert.Equal(0, list.SelectedIndex);
+            form.Dispose();
+        }
+
+        class DrawnListView : TwListView
+        {
+            public void Draw(Graphics g, ListViewItem item)
+            {
+                OnDrawItem(new DrawListViewItemEventArgs(g, item, item.Bounds, item.Index, ListViewItemStates.Selected));
+            }
+        }
+
+        [Fact]
+        public void ListViewDrawsTheIconOfASelectedItem()
+        {
+            DrawnListView view = new DrawnListView();
+            view.View = View.Details;
+            view.SmallImageList = new ImageList { ColorDepth = ColorDepth.Depth32Bit };
+            view.SmallImageList.Images.Add(Helpers.Filled(16, 16, Color.Red));
+            view.Columns.Add("Scanner", 150);
+            ListViewItem item = view.Items.Add("Canon", 0);
+            item.Selected = true;
+            Form form = Helpers.Show(view, 300, 200);
+
+            Bitmap drawn = new Bitmap(view.Width, view.Height);
+            using (Graphics g = Graphics.FromImage(drawn))
+            {
+                view.Draw(g, item);
+            }
+            Assert.Equal(Color.Red.ToArgb(), drawn.GetPixel(8, item.Bounds.Y + 8).ToArgb());
             form.Dispose();
         }
 
@@ -145,12 +180,16 @@ namespace Tests
 
         class DraggablePictureBox : TwSelectablePictureBox
         {
-            public void Drag(Point from, Point to)
+            public void Drag(Point from, params Point[] path)
             {
                 OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, from.X, from.Y, 0));
                 OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
-                OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
-                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+                foreach (Point to in path)
+                {
+                    OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+                }
+                Point end = path[path.Length - 1];
+                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, end.X, end.Y, 0));
             }
         }
 
@@ -167,6 +206,10 @@ namespace Tests
             // a drag that starts inside the selection moves it
             box.Drag(new Point(30, 20), new Point(40, 25));
             Assert.Equal(new RectangleF(40, 30, 100, 40), box.GetSelectionRectangleF());
+
+            // a new selection shrinks when the pointer goes back toward its start
+            box.Drag(new Point(100, 60), new Point(150, 90), new Point(120, 80));
+            Assert.Equal(new RectangleF(200, 120, 40, 40), box.GetSelectionRectangleF());
         }
 
         [Fact]

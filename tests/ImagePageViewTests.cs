@@ -98,6 +98,16 @@ namespace Tests
             Click(view, "deleteAllButton");
             Assert.Equal(0, counts.Last());
             Assert.Empty(documents.Objects);
+
+            // delete all while the loader waits for the window to take the first of two thumbnails: the loader goes on
+            string second = Path.Combine(Path.GetDirectoryName(bmp), "second.bmp");
+            File.Copy(bmp, second);
+            view.AddFiles(new string[] { bmp, second });
+            System.Threading.Thread.Sleep(500);
+            view.DeleteAll();
+            Assert.True(Helpers.PumpUntil(() => documents.ContainsKey(bmp)));
+            System.Threading.Thread.Sleep(200);
+            Assert.Equal(0, view.ImageCount);
             form.Dispose();
         }
 

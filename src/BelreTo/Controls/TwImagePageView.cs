@@ -110,7 +110,7 @@ namespace BelreTo.Controls
 		protected Dictionary<string, string> itemImage = new Dictionary<string, string>();
 
 		private static object counterLock = new object();
-		private static Hashtable pdfExtractorCounterSync = Hashtable.Synchronized(new Hashtable());
+		private Hashtable pdfExtractorCounterSync = Hashtable.Synchronized(new Hashtable());
 		
 		public int ImageCount 
 		{
@@ -190,9 +190,12 @@ namespace BelreTo.Controls
 			{
 				if (imagesPanel.Controls[n].Name.Equals(itemToDelete.Name))
 				{
-					if (itemImage.ContainsKey(imagesPanel.Controls[n].Name))
+					lock (itemImage)
 					{
-						itemImage.Remove(imagesPanel.Controls[n].Name);
+						if (itemImage.ContainsKey(imagesPanel.Controls[n].Name))
+						{
+							itemImage.Remove(imagesPanel.Controls[n].Name);
+						}
 					}
 					if(selectedViews.Contains(imagesPanel.Controls[n].Name))
 					{
@@ -226,6 +229,7 @@ namespace BelreTo.Controls
 			//rotate the thumbnail (32 bpp: libgdiplus, under Mono, cannot draw on 16 bpp bitmaps)
 			Image resizedThumbnail = TwUtil.ResizeImageWithAspect(image, ButtonSize.Width, ButtonSize.Height, PixelFormat.Format32bppArgb);
 			sourceControl.BackgroundImage = resizedThumbnail;
+			image.Dispose();
 		}
 		
 		void RotateImage(PictureBox sourceControl, int angle)
@@ -242,6 +246,7 @@ namespace BelreTo.Controls
 			//rotate the thumbnail (32 bpp: libgdiplus, under Mono, cannot draw on 16 bpp bitmaps)
 			Image resizedThumbnail = TwUtil.ResizeImageWithAspect(image, ButtonSize.Width, ButtonSize.Height, PixelFormat.Format32bppArgb);
 			sourceControl.BackgroundImage = resizedThumbnail;
+			image.Dispose();
 		}
 
         void MirrorVerticalItem_Click(object sender, EventArgs e)
@@ -439,9 +444,12 @@ namespace BelreTo.Controls
 				if (imagesPanel.Controls[n].Name.StartsWith("imageID_") && selectedViews.Contains(imagesPanel.Controls[n].Name))
 				{
 					string imageId = itemImage[imagesPanel.Controls[n].Name];
-					if (itemImage.ContainsKey(imagesPanel.Controls[n].Name))
+					lock (itemImage)
 					{
-						itemImage.Remove(imagesPanel.Controls[n].Name);
+						if (itemImage.ContainsKey(imagesPanel.Controls[n].Name))
+						{
+							itemImage.Remove(imagesPanel.Controls[n].Name);
+						}
 					}
 					selectedViews.Remove(imagesPanel.Controls[n].Name);
 					imagesPanel.Controls.RemoveAt(n);
@@ -477,7 +485,10 @@ namespace BelreTo.Controls
 					deleted = true;
 				}
 			}
-			itemImage.Clear();
+			lock (itemImage)
+			{
+				itemImage.Clear();
+			}
 			pdfExtractorCounterSync.Clear();
 			imageOrderId = 0;
 			MarkSelectedImages();
@@ -548,11 +559,11 @@ namespace BelreTo.Controls
 			int offset = 0;
 			if(GetFooterPanel().Visible)
 			{
-				offset = 70 + TopMargin;
+				offset = TwUtil.GetDPIScaledValue(70) + TopMargin;
 
 			}
 			
-			imagesPanel.Size = new Size(this.Width, this.Height - GetHeaderHeight() - TwUtil.GetDPIScaledValue(offset));
+			imagesPanel.Size = new Size(this.Width, this.Height - GetHeaderHeight() - offset);
 			imagesPanel.Location = new Point(0, GetHeaderHeight());
 		}
 		
@@ -607,12 +618,14 @@ namespace BelreTo.Controls
 
 		private void AddButtonBox_Click(object sender, EventArgs e)
 		{
-			OpenFileDialog fileDialog = new OpenFileDialog();
-			fileDialog.Multiselect = true;
-			fileDialog.Filter = OpenFileFilter;
-			if (fileDialog.ShowDialog() == DialogResult.OK)
+			using (OpenFileDialog fileDialog = new OpenFileDialog())
 			{
-				AddFiles(fileDialog.FileNames);
+				fileDialog.Multiselect = true;
+				fileDialog.Filter = OpenFileFilter;
+				if (fileDialog.ShowDialog() == DialogResult.OK)
+				{
+					AddFiles(fileDialog.FileNames);
+				}
 			}
 		}
 
@@ -803,7 +816,7 @@ namespace BelreTo.Controls
 					}
 					if (currentPage <= noPages)
 					{
-						if (itemImage.ContainsValue(controlImageKey))
+						if (FindImageControls(controlImageKey).Length > 0)
 						{
 							ExtractPageFromPDF(fileName, currentPage, controlImageKey);
 						}
@@ -814,30 +827,39 @@ namespace BelreTo.Controls
 						break;
 					}
 				}
-				DocumentManager.ReleaseDocument(fileName);
 			}
 			catch (Exception ex)
 			{
 				Console.WriteLine("Could not extract page: " + ex.Message);
+			}
+			finally
+			{
+				DocumentManager.ReleaseDocument(fileName);
 			}
 		}
 
 		private void ExtractPageFromPDF(string pdfFilePath, int pageNum, string controlImageKey)
 		{
             DocumentManager.ExtractPage(pdfFilePath, pageNum, PDFResolution);
-			MemoryStream thumbnailStream = new MemoryStream(DocumentManager.GetThumbnailFromFile(pdfFilePath, pageNum, ButtonSize.Width, ButtonSize.Height));
-			UpdateControlPDFImage(FindImageControls(controlImageKey), (Bitmap)Image.FromStream(thumbnailStream));
+			using (MemoryStream thumbnailStream = new MemoryStream(DocumentManager.GetThumbnailFromFile(pdfFilePath, pageNum, ButtonSize.Width, ButtonSize.Height)))
+			using (Bitmap thumbnail = (Bitmap)Image.FromStream(thumbnailStream))
+			{
+				UpdateControlPDFImage(FindImageControls(controlImageKey), thumbnail);
+			}
 			GC.Collect();
 		}
 
 		private string[] FindImageControls(string filePageName)
 		{
 			List<string> controlNames = new List<string>();
-			foreach (string controlName in itemImage.Keys)
+			lock (itemImage)
 			{
-				if (itemImage[controlName].Equals(filePageName))
+				foreach (string controlName in itemImage.Keys)
 				{
-					controlNames.Add(controlName);
+					if (itemImage[controlName].Equals(filePageName))
+					{
+						controlNames.Add(controlName);
+					}
 				}
 			}
 			return controlNames.ToArray();
@@ -863,21 +885,18 @@ namespace BelreTo.Controls
 		{
 			foreach (string file in (String[]) files)
 			{
-				foreach (string controlName in itemImage.Keys)
+				foreach (string controlName in FindImageControls(file))
 				{
-					if (itemImage[controlName].Equals(file))
+					Image image = ImageFromFile(file);
+					if (image != null)
 					{
-						Image image = ImageFromFile(file);
-						if (image != null)
+						Image resizedImage = TwUtil.ResizeBitmap((Bitmap) image, ButtonSize.Width, ButtonSize.Height, true, PixelFormat.Format32bppArgb);
+						if (!ControlHasImage(controlName))
 						{
-							Image resizedImage = TwUtil.ResizeBitmap((Bitmap) image, ButtonSize.Width, ButtonSize.Height, true, PixelFormat.Format32bppArgb);
-							if (!ControlHasImage(controlName))
-							{
-								UpdateControlImage(controlName, resizedImage);
-								DocumentManager.SetObject(file, TwUtil.ImageToByte(image));
-							}
-							image.Dispose();
+							UpdateControlImage(controlName, resizedImage);
+							DocumentManager.SetObject(file, TwUtil.ImageToByte(image));
 						}
+						image.Dispose();
 					}
 				}
 			}
@@ -926,8 +945,9 @@ namespace BelreTo.Controls
 		{
 			if (imagesPanel.Controls.ContainsKey(controlName))
 			{
-				Image thumbnailImage = (Image) thumbnailImageNoBorder.Clone();
-				thumbnailImage = DrawBorder((Bitmap) thumbnailImage);
+				Image clonedImage = (Image) thumbnailImageNoBorder.Clone();
+				Image thumbnailImage = DrawBorder((Bitmap) clonedImage);
+				clonedImage.Dispose();
 				PictureBox imageBox = (PictureBox) imagesPanel.Controls[controlName];
 				if (imageBox != null && imageBox.InvokeRequired)
 				{
@@ -961,7 +981,10 @@ namespace BelreTo.Controls
 		private void AddViewItem(string imageStoreKey, Image thumbnailImage)
 		{
 			string controlImageKey = AddViewItem(thumbnailImage);
-			itemImage.Add(controlImageKey, imageStoreKey);
+			lock (itemImage)
+			{
+				itemImage.Add(controlImageKey, imageStoreKey);
+			}
 			RaiseItemCountChanged();
 		}
 
@@ -1038,6 +1061,10 @@ namespace BelreTo.Controls
 								{
 									markSelected = true;
 									selectedViews.Add(ctrl.Name);
+									if (shiftSelectedFirst.Equals(shiftSelectedSecond))
+									{
+										break;
+									}
 									continue;
 								}
 							}

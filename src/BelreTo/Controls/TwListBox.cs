@@ -96,7 +96,7 @@ namespace BelreTo.Controls
 			{
 				_selectedIndex = value;
 
-				if (!IsItemVisible(itemList.Count - 1) && _selectedIndex > -1)
+				if (!IsItemVisible(_selectedIndex) && _selectedIndex > -1)
 				{
 					vScroll.Value = Math.Min(_selectedIndex, vScroll.Maximum);
 				}
@@ -169,7 +169,7 @@ namespace BelreTo.Controls
 		{
 			itemSelectBrush = new SolidBrush(style.GetListItemSelectionColor());
 			controlBrush = new SolidBrush(style.GetControlForeColor());
-            foreColorPen = new Pen(new SolidBrush(style.GetControlForeColor()), 1);
+            foreColorPen = new Pen(style.GetControlForeColor(), 1);
 			HeaderFont = new Font(style.GetFontFamily(), 9f, FontStyle.Bold);
 			ItemFont = new Font(style.GetFontFamily(), 9f, FontStyle.Regular);
 			ResizeRedraw = true;
@@ -183,6 +183,19 @@ namespace BelreTo.Controls
 
 			DoubleBuffered = true;
 			UpdateStyles();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				itemSelectBrush.Dispose();
+				controlBrush.Dispose();
+				foreColorPen.Dispose();
+				HeaderFont.Dispose();
+				ItemFont.Dispose();
+			}
+			base.Dispose(disposing);
 		}
 
 		#region Public methods
@@ -504,7 +517,7 @@ namespace BelreTo.Controls
 				}
 			}
 		
-			return maxLength/10;
+			return (int)Math.Ceiling(maxLength / (double)HSCROLL_STEP);
 		}
 
 		private bool ShowHorizontalScrollbar()
@@ -591,6 +604,7 @@ namespace BelreTo.Controls
 			{
 				vScroll.Visible = false;
 				vScroll.Enabled = false;
+				vScroll.Value = 0;
 			}
 		}
 
@@ -691,7 +705,10 @@ namespace BelreTo.Controls
 				textRect.Width += 1024; // jsut add additional big length to fit hscoll bar changing easily
 
 				textRect.Y = textRect.Y + 1;
-				g.DrawString(itemList[i], ItemFont, new SolidBrush(Color.Black), textRect, GetStringFormat());
+				using (StringFormat format = GetStringFormat())
+				{
+					g.DrawString(itemList[i], ItemFont, Brushes.Black, textRect, format);
+				}
 				if (DefaultItemIcon != null)
 				{
 					DrawItemIcon(g, itemRect);
@@ -775,7 +792,10 @@ namespace BelreTo.Controls
 		{
 			if (headerVisible)
 			{
-				graphics.DrawString(headerName, HeaderFont, new SolidBrush(Color.Black), headerRectangle, GetStringFormat());
+				using (StringFormat format = GetStringFormat())
+				{
+					graphics.DrawString(headerName, HeaderFont, Brushes.Black, headerRectangle, format);
+				}
 			}
 		}
 

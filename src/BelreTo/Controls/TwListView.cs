@@ -59,13 +59,23 @@ namespace BelreTo.Controls
         {
 
             foreColorBrush = new SolidBrush(style.GetControlForeColor());
-            foreColorPen = new Pen(new SolidBrush(style.GetControlBorderColor()), 1);
+            foreColorPen = new Pen(style.GetControlBorderColor(), 1);
 
             this.Font = new Font(style.GetFontFamily(), this.Font.Size, this.Font.Style);
             this.ResizeRedraw = true;
             this.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.SetStyle(ControlStyles.DoubleBuffer
                             | ControlStyles.OptimizedDoubleBuffer, true);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                foreColorBrush.Dispose();
+                foreColorPen.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         private void SetHeight(ListView listView, int height)
@@ -124,7 +134,19 @@ namespace BelreTo.Controls
             Bitmap buffer = new Bitmap(e.Item.Bounds.Width, e.Item.Bounds.Height);
             Graphics g2 = Graphics.FromImage(buffer);
             g2.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-            g2.FillRectangle(new SolidBrush(this.BackColor), new Rectangle(new Point(e.Bounds.X, 0), e.Bounds.Size));
+            using (Brush backBrush = new SolidBrush(this.BackColor))
+            {
+                g2.FillRectangle(backBrush, new Rectangle(new Point(e.Bounds.X, 0), e.Bounds.Size));
+            }
+
+            if (e.Item.Selected)
+            {
+                var rect = new Rectangle(new Point(0, 0), buffer.Size);
+                using (Brush selectionBrush = new SolidBrush(style.GetListItemSelectionColor()))
+                {
+                    g2.FillRectangle(selectionBrush, rect);
+                }
+            }
 
             if (e.Item.ImageList != null && e.Item.ImageIndex > -1)
             {
@@ -133,20 +155,15 @@ namespace BelreTo.Controls
                 if (Columns[0].Width < imgHeight)
                     imgHeight = Columns[0].Width;
 
-                
-                g2.DrawImage(e.Item.ImageList.Images[e.Item.ImageIndex],
-                    new Rectangle(e.Bounds.X + padding, 2, imgHeight, e.Bounds.Height - 2),
-                    new Rectangle(e.Bounds.X, 0, imgHeight, e.Bounds.Height),
-                    GraphicsUnit.Pixel);
+                using (Image itemImage = e.Item.ImageList.Images[e.Item.ImageIndex])
+                {
+                    g2.DrawImage(itemImage,
+                        new Rectangle(e.Bounds.X + padding, 2, imgHeight, e.Bounds.Height - 2),
+                        new Rectangle(0, 0, imgHeight, e.Bounds.Height),
+                        GraphicsUnit.Pixel);
 
-                picWidth = e.Item.ImageList.Images[e.Item.ImageIndex].Width + padding;
-            }
-            
-            
-            if (e.Item.Selected)
-            {
-                var rect = new Rectangle(new Point(0, 0), buffer.Size);
-                g2.FillRectangle(new SolidBrush(style.GetListItemSelectionColor()), rect);
+                    picWidth = itemImage.Width + padding;
+                }
             }
 
             int c = 0;
@@ -162,12 +179,15 @@ namespace BelreTo.Controls
 
                 var size = new Size(rect.Width, rect.Height);
                 size = TextRenderer.MeasureText(g2, s.Text, this.Font, size, this.textFormatFlags);
-                g2.DrawString(s.Text, this.Font, new SolidBrush(Color.Black), rect, GetStringFormat());
+                using (StringFormat format = GetStringFormat())
+                {
+                    g2.DrawString(s.Text, this.Font, Brushes.Black, rect, format);
+                }
 
                 c++;
             }
 
-            e.Graphics.DrawImage(buffer.Clone() as Image, new Point(0, e.Item.Bounds.Location.Y));
+            e.Graphics.DrawImage(buffer, new Point(0, e.Item.Bounds.Location.Y));
 
             g2.Dispose();
             buffer.Dispose();

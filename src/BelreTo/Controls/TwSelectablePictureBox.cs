@@ -89,6 +89,17 @@ namespace BelreTo.Controls
             SelectionRectTopRight.Size = SelectionRectLargeSize;
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                SelectionBrush.Dispose();
+                SelectionBrushBorder.Dispose();
+                SelectionRectBrush.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// On paint just draw selection, if any.
         /// </summary>
@@ -190,7 +201,7 @@ namespace BelreTo.Controls
 
                     SelectionRectangle.Location = new PointF((SelectionRectanglePreSize.X + widthToMove), (SelectionRectanglePreSize.Y + heightToMove));
                 }
-                else if (e.Button == SelectionMouseButton && !SelectionRectangle.Contains(e.Location))
+                else if (e.Button == SelectionMouseButton && SelectEventActive == SelectEvent.None)
                 {
 
                     SelectionRectangle.Location = new PointF(Math.Min(SelectionRectStartPoint.X, Location.X),
@@ -251,7 +262,7 @@ namespace BelreTo.Controls
                         EventHandler eventDelegate = (EventHandler)selectionRightClickEventDelegates[selectionRightClickEventKey];
                         if (eventDelegate != null)
                         {
-                            eventDelegate(string.Empty, e);
+                            eventDelegate(this, e);
                         }
 
                         base.OnMouseUp(e);

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Windows.Forms;
 using BelreTo.Styles;
 using BelreTo.Utils;
 using Xunit;
@@ -58,10 +59,10 @@ namespace Tests
         [Fact]
         public void TransparentControlShowsTheSiblingBehindIt()
         {
-            System.Windows.Forms.Panel parent = new System.Windows.Forms.Panel { Size = new Size(200, 200) };
-            System.Windows.Forms.Control control = new System.Windows.Forms.Control { Bounds = new Rectangle(10, 10, 60, 60) };
+            Panel parent = new Panel { Size = new Size(200, 200) };
+            Control control = new Control { Bounds = new Rectangle(10, 10, 60, 60) };
             parent.Controls.Add(control);
-            parent.Controls.Add(new System.Windows.Forms.Panel { Bounds = new Rectangle(0, 0, 50, 50), BackColor = Color.Red });
+            parent.Controls.Add(new Panel { Bounds = new Rectangle(0, 0, 50, 50), BackColor = Color.Red });
 
             Bitmap drawn = Helpers.Filled(60, 60, Color.White);
             using (Graphics g = Graphics.FromImage(drawn))

@@ -8,20 +8,20 @@ namespace TSscan_Client
     {
         public static string tempfile(string file)
         {
-            string path = Path.GetRandomFileName();
-            string str2 = path.Remove(8, path.Length - 8);
-            string str3 = Path.Combine(Path.GetTempPath() + @"tsscan\" + str2, file);
+            string randomName = Path.GetRandomFileName();
+            string folderName = randomName.Remove(8, randomName.Length - 8);
+            string tempFile = Path.Combine(Path.GetTempPath() + @"tsscan\" + folderName, file);
             try
             {
-                if (!Directory.Exists(Path.GetTempPath() + @"tsscan\" + str2))
+                if (!Directory.Exists(Path.GetTempPath() + @"tsscan\" + folderName))
                 {
-                    Directory.CreateDirectory(Path.GetTempPath() + @"tsscan\" + str2);
+                    Directory.CreateDirectory(Path.GetTempPath() + @"tsscan\" + folderName);
                 }
             }
             catch (Exception)
             {
             }
-            return str3;
+            return tempFile;
         }
 
         public static string GetScanEngine()
@@ -35,12 +35,12 @@ namespace TSscan_Client
             {
                 return "V2.0";
             }
-            string str = (string) key.GetValue("ScanEngine");
-            if (str == "V2.5")
+            string scanEngine = (string) key.GetValue("ScanEngine");
+            if (scanEngine == "V2.5")
             {
                 return "V2.5";
             }
-            if (str == "V3.0")
+            if (scanEngine == "V3.0")
             {
                 return "V3.0";
             }
@@ -49,12 +49,12 @@ namespace TSscan_Client
 
         public static string installdir(string file)
         {
-            string environmentVariable = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
-            if (environmentVariable == null)
+            string programFilesX86 = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
+            if (programFilesX86 == null)
             {
-                return (Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).ToString() + @"\TerminalWorks\TSScan\" + file);
+                return (Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\TerminalWorks\TSScan\" + file);
             }
-            return (environmentVariable + @"\TerminalWorks\TSScan\" + file);
+            return (programFilesX86 + @"\TerminalWorks\TSScan\" + file);
         }
 
         public static bool isFileOpenOrReadOnly(string file)
@@ -91,11 +91,11 @@ namespace TSscan_Client
 
         public static string profilelocation(string foldertype)
         {
-            string str = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).ToString();
-            string path = str + @"\TSScan\";
+            string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string path = appData + @"\TSScan\";
             if (foldertype == "root")
             {
-                path = str + @"\TSScan\";
+                path = appData + @"\TSScan\";
             }
             return path;
         }
@@ -124,8 +124,7 @@ namespace TSscan_Client
             {
                 key = Registry.CurrentUser.CreateSubKey(@"Software\QuaroRio\TSScan\TwainCancel");
             }
-            int num = new Random().Next(0x5eb, 0x1113d7);
-            key.SetValue("cancel", num.ToString());
+            key.SetValue("cancel", new Random().Next(1515, 1119191).ToString());
             key.Close();
         }
     }

@@ -220,7 +220,7 @@ namespace BelreTo.Controls
 
                 using (Graphics g = this.ListView.CreateGraphics())
                 {
-                    int height = (int)0;
+                    int height = 0;
                     wp.hwnd = this.Handle;
                     wp.hwndInsertAfter = IntPtr.Zero;
                     wp.flags = 0x20;

@@ -616,12 +616,12 @@ namespace BelreTo.Controls
             internal void Decrease()
             {
                 size = size - 0.06f;
-                if (size <= 4)
+                if (size <= LoadingCircleMin)
                 {
                     position++;
                     size = 7;
                 }
-                if (position >= 5)
+                if (position >= LoadingCircleCount)
                 {
                     position = 0;
                     size = 7;

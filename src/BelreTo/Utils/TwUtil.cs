@@ -66,8 +66,8 @@ namespace BelreTo.Utils
 
         public static int GetProportionalHeight(int width, Size imageSize)
         {
-            float imageRatio = float.Parse(imageSize.Width.ToString()) / imageSize.Height;
-            return int.Parse(Math.Round((width / imageRatio)).ToString());
+            float imageRatio = (float)imageSize.Width / imageSize.Height;
+            return (int)Math.Round(width / imageRatio);
         }
 
         public static int GetDPIScaledValue(int valueToScale)
@@ -94,8 +94,8 @@ namespace BelreTo.Utils
 
         public static int GetProportionalWidth(int height, Size imageSize)
         {
-            float imageRatio = float.Parse(imageSize.Width.ToString()) / imageSize.Height;
-            return int.Parse(Math.Round((height * imageRatio)).ToString());
+            float imageRatio = (float)imageSize.Width / imageSize.Height;
+            return (int)Math.Round(height * imageRatio);
         }
 
         public static Bitmap RotateBitmap(Bitmap tmpImage, int imageRotation)
@@ -266,7 +266,7 @@ namespace BelreTo.Utils
                     bmPhoto = null;
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
-                    System.Threading.Thread.Sleep(1000);
+                    Thread.Sleep(1000);
                     continue;
                 }
                 break;

@@ -115,7 +115,6 @@ namespace BelreTo.Controls
 		public int ImageCount 
 		{
 			get { return itemImage.Count; }
-			private set { }
 		}
 
 		protected override void OnLocationChanged(EventArgs e)
@@ -357,8 +356,8 @@ namespace BelreTo.Controls
 		private void AddSelectedItem()
 		{
 			List<IImageInfo> list = new List<IImageInfo>();
-			List<string> list0 = OrderKeys(new List<string>(itemImage.Keys));
-			foreach (string imageControlId in list0)
+			List<string> orderedKeys = OrderKeys(new List<string>(itemImage.Keys));
+			foreach (string imageControlId in orderedKeys)
 			{
 				if (selectedViews.Contains(imageControlId))
 				{
@@ -373,16 +372,16 @@ namespace BelreTo.Controls
 			keyList.Sort(delegate(String key1, String key2)
 				{
 					key1 = key1.Replace("imageID_", "");
-					long int1 = long.Parse(key1);
+					long order1 = long.Parse(key1);
 					
 					key2 = key2.Replace("imageID_", "");
-					long int2 = long.Parse(key2);
+					long order2 = long.Parse(key2);
 					
-					if(int1 > int2)
+					if(order1 > order2)
 					{
 						return 1;
 					}
-					else if(int1 < int2)
+					else if(order1 < order2)
 					{
 						return -1;
 					}
@@ -735,7 +734,7 @@ namespace BelreTo.Controls
 		private void AddPDF(string filePath)
 		{
 			AddPDFPagePlaceHolders(filePath);
-			System.Threading.Thread.Sleep(100);
+			Thread.Sleep(100);
 			Guid guid = Guid.NewGuid();
 			pdfExtractorCounterSync.Add(guid, 0);
 			int noPages = DocumentManager.GetNumberOfPages(filePath);
@@ -867,7 +866,7 @@ namespace BelreTo.Controls
 
 		private Bitmap DrawBorder(Bitmap pageImage)
 		{
-			Image borderImage = new Bitmap(pageImage.Width + 2, pageImage.Height + 2);
+			Bitmap borderImage = new Bitmap(pageImage.Width + 2, pageImage.Height + 2);
 			using (Graphics g = Graphics.FromImage(borderImage))
 			{
 				g.SmoothingMode = SmoothingMode.AntiAlias;
@@ -878,7 +877,7 @@ namespace BelreTo.Controls
 				g.DrawImageUnscaledAndClipped(pageImage, new Rectangle(1, 1, pageImage.Width - 2, pageImage.Height - 2));
 			}
 			GC.Collect();
-			return (Bitmap) borderImage;
+			return borderImage;
 		}
 
 		private void AddImage(object files)
@@ -990,22 +989,22 @@ namespace BelreTo.Controls
 
 		private string AddViewItem(Image thumbnailImage)
 		{
-			PictureBox child1 = new PictureBox();
-			child1.Name = "imageID_" + imageOrderId;
-			child1.Size = ButtonSize;
-			child1.BorderStyle = BorderStyle.None;
+			PictureBox imageBox = new PictureBox();
+			imageBox.Name = "imageID_" + imageOrderId;
+			imageBox.Size = ButtonSize;
+			imageBox.BorderStyle = BorderStyle.None;
 
-			child1.BackColor = Color.White;
-			child1.BackgroundImage = thumbnailImage;
-			child1.BackgroundImageLayout = ImageLayout.Center;
+			imageBox.BackColor = Color.White;
+			imageBox.BackgroundImage = thumbnailImage;
+			imageBox.BackgroundImageLayout = ImageLayout.Center;
 
-			child1.Click += ImageBox_Click;
-			child1.DoubleClick += ImageBox_DoubleClick;
-			child1.Paint += ImageBox_Paint;
-			child1.ContextMenu = TransformImageContextMenu;
-			imagesPanel.Controls.Add(child1);
+			imageBox.Click += ImageBox_Click;
+			imageBox.DoubleClick += ImageBox_DoubleClick;
+			imageBox.Paint += ImageBox_Paint;
+			imageBox.ContextMenu = TransformImageContextMenu;
+			imagesPanel.Controls.Add(imageBox);
 			imageOrderId++;
-			return child1.Name;
+			return imageBox.Name;
 		}
 
 		private void ImageBox_Paint(object sender, PaintEventArgs e)

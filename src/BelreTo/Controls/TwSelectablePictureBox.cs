@@ -154,9 +154,9 @@ namespace BelreTo.Controls
         {
             if (EnableSelection)
             {
-                Point Location = e.Location;
+                Point location = e.Location;
 
-                CheckSelectionBoxMouseMove(Location);
+                CheckSelectionBoxMouseMove(location);
 
                 if ((IsFlagSet(SelectEventActive, SelectEvent.SizeTop)
                     || IsFlagSet(SelectEventActive, SelectEvent.SizeBottom)
@@ -171,22 +171,22 @@ namespace BelreTo.Controls
 
                     if (IsFlagSet(SelectEventActive, SelectEvent.SizeTop))
                     {
-                        heightToMove = -(SelectionRectStartPoint.Y - Location.Y);
-                        heightToSize = -(SelectionRectStartPoint.Y - Location.Y);
+                        heightToMove = -(SelectionRectStartPoint.Y - location.Y);
+                        heightToSize = -(SelectionRectStartPoint.Y - location.Y);
                     }
                     else if (IsFlagSet(SelectEventActive, SelectEvent.SizeBottom))
                     {
-                        heightToSize = (SelectionRectStartPoint.Y - Location.Y);
+                        heightToSize = (SelectionRectStartPoint.Y - location.Y);
                     }
 
                     if (IsFlagSet(SelectEventActive, SelectEvent.SizeRight))
                     {
-                        widthToSize = -(SelectionRectStartPoint.X - Location.X);
+                        widthToSize = -(SelectionRectStartPoint.X - location.X);
                     }
                     else if (IsFlagSet(SelectEventActive, SelectEvent.SizeLeft))
                     {
-                        widthToMove = -(SelectionRectStartPoint.X - Location.X);
-                        widthToSize = (SelectionRectStartPoint.X - Location.X);
+                        widthToMove = -(SelectionRectStartPoint.X - location.X);
+                        widthToSize = (SelectionRectStartPoint.X - location.X);
                     }
 
                     SelectionRectangle.Location = new PointF((SelectionRectanglePreSize.X + widthToMove), (SelectionRectanglePreSize.Y + heightToMove));
@@ -196,19 +196,19 @@ namespace BelreTo.Controls
                 {
                     float heightToMove = 0;
                     float widthToMove = 0;
-                    heightToMove = -(SelectionRectStartPoint.Y - Location.Y);
-                    widthToMove = -(SelectionRectStartPoint.X - Location.X);
+                    heightToMove = -(SelectionRectStartPoint.Y - location.Y);
+                    widthToMove = -(SelectionRectStartPoint.X - location.X);
 
                     SelectionRectangle.Location = new PointF((SelectionRectanglePreSize.X + widthToMove), (SelectionRectanglePreSize.Y + heightToMove));
                 }
                 else if (e.Button == SelectionMouseButton && SelectEventActive == SelectEvent.None)
                 {
 
-                    SelectionRectangle.Location = new PointF(Math.Min(SelectionRectStartPoint.X, Location.X),
-                        Math.Min(SelectionRectStartPoint.Y, Location.Y));
+                    SelectionRectangle.Location = new PointF(Math.Min(SelectionRectStartPoint.X, location.X),
+                        Math.Min(SelectionRectStartPoint.Y, location.Y));
 
-                    SelectionRectangle.Size = new SizeF(Math.Abs(SelectionRectStartPoint.X - Location.X),
-                        Math.Abs(SelectionRectStartPoint.Y - Location.Y));
+                    SelectionRectangle.Size = new SizeF(Math.Abs(SelectionRectStartPoint.X - location.X),
+                        Math.Abs(SelectionRectStartPoint.Y - location.Y));
                 }
                 UpdateSelectionRectangles();
                 this.Invalidate();
@@ -446,26 +446,26 @@ namespace BelreTo.Controls
             SelectionRectTopLeft.Location = new PointF(SelectionRectangle.Location.X - SelectionRectTopLeft.Size.Width / 2,
               SelectionRectangle.Location.Y - SelectionRectTopLeft.Size.Height / 2);
 
-            SelectionRectTopMiddle.Location = new PointF(((float)SelectionRectangle.Location.X + (float)(SelectionRectangle.Size.Width / 2f)) - SelectionRectTopMiddle.Size.Width / 2,
+            SelectionRectTopMiddle.Location = new PointF((SelectionRectangle.Location.X + SelectionRectangle.Size.Width / 2f) - SelectionRectTopMiddle.Size.Width / 2,
             SelectionRectangle.Location.Y - SelectionRectTopMiddle.Size.Height / 2);
 
-            SelectionRectTopRight.Location = new PointF(((float)SelectionRectangle.Location.X + SelectionRectangle.Size.Width) - SelectionRectTopRight.Size.Width / 2,
+            SelectionRectTopRight.Location = new PointF((SelectionRectangle.Location.X + SelectionRectangle.Size.Width) - SelectionRectTopRight.Size.Width / 2,
                 SelectionRectangle.Location.Y - SelectionRectTopRight.Size.Height / 2);
 
-            SelectionRectRightMiddle.Location = new PointF(((float)SelectionRectangle.Location.X + SelectionRectangle.Size.Width) - (SelectionRectRightMiddle.Width / 2),
-                ((float)SelectionRectangle.Location.Y + SelectionRectangle.Size.Height / 2) - (SelectionRectRightMiddle.Height / 2));
+            SelectionRectRightMiddle.Location = new PointF((SelectionRectangle.Location.X + SelectionRectangle.Size.Width) - (SelectionRectRightMiddle.Width / 2),
+                (SelectionRectangle.Location.Y + SelectionRectangle.Size.Height / 2) - (SelectionRectRightMiddle.Height / 2));
 
-            SelectionRectBottomRight.Location = new PointF(((float)SelectionRectangle.Location.X + SelectionRectangle.Size.Width) - (SelectionRectBottomRight.Width / 2),
-                ((float)SelectionRectangle.Location.Y + SelectionRectangle.Size.Height) - (SelectionRectBottomRight.Height / 2));
+            SelectionRectBottomRight.Location = new PointF((SelectionRectangle.Location.X + SelectionRectangle.Size.Width) - (SelectionRectBottomRight.Width / 2),
+                (SelectionRectangle.Location.Y + SelectionRectangle.Size.Height) - (SelectionRectBottomRight.Height / 2));
 
-            SelectionRectBottomMiddle.Location = new PointF(((float)SelectionRectangle.Location.X + SelectionRectangle.Size.Width / 2) - (SelectionRectBottomMiddle.Width / 2),
-                ((float)SelectionRectangle.Location.Y + SelectionRectangle.Size.Height) - (SelectionRectBottomMiddle.Height / 2));
+            SelectionRectBottomMiddle.Location = new PointF((SelectionRectangle.Location.X + SelectionRectangle.Size.Width / 2) - (SelectionRectBottomMiddle.Width / 2),
+                (SelectionRectangle.Location.Y + SelectionRectangle.Size.Height) - (SelectionRectBottomMiddle.Height / 2));
 
-            SelectionRectBottomLeft.Location = new PointF(((float)SelectionRectangle.Location.X) - (SelectionRectBottomLeft.Width / 2),
-                ((float)SelectionRectangle.Location.Y + SelectionRectangle.Size.Height) - (SelectionRectBottomLeft.Height / 2));
+            SelectionRectBottomLeft.Location = new PointF(SelectionRectangle.Location.X - (SelectionRectBottomLeft.Width / 2),
+                (SelectionRectangle.Location.Y + SelectionRectangle.Size.Height) - (SelectionRectBottomLeft.Height / 2));
 
-            SelectionRectLeftMiddle.Location = new PointF(((float)SelectionRectangle.Location.X) - (SelectionRectLeftMiddle.Width / 2),
-                ((float)SelectionRectangle.Location.Y + SelectionRectangle.Size.Height / 2) - (SelectionRectLeftMiddle.Height / 2));
+            SelectionRectLeftMiddle.Location = new PointF(SelectionRectangle.Location.X - (SelectionRectLeftMiddle.Width / 2),
+                (SelectionRectangle.Location.Y + SelectionRectangle.Size.Height / 2) - (SelectionRectLeftMiddle.Height / 2));
         }
 
         internal void SetDefaultCursor(Cursor cur)

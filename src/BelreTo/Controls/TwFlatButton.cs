@@ -9,7 +9,7 @@ namespace BelreTo.Controls
     using BelreTo.Utils;
 
     /// <summary>
-    /// Type TWUIButton, Used for custom buttons
+    /// Type TwFlatButton, Used for custom buttons
     /// </summary>
     public class TwFlatButton : Button
     {

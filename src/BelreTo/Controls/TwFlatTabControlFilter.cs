@@ -3,7 +3,7 @@ namespace BelreTo.Controls
     using System.Windows.Forms;
 
     /// <summary>
-    /// Class TWUIFlatTabControlFilter, Used to filter windows forms mouse messages
+    /// Class TwFlatTabControlFilter, Used to filter windows forms mouse messages
     /// </summary>
     public class TwFlatTabControlFilter : IMessageFilter
     {
@@ -12,7 +12,7 @@ namespace BelreTo.Controls
         /// <summary>
         /// Initializes a new instance of the <see cref="TwFlatTabControlFilter"/> class.
         /// </summary>
-        /// <param name="control">The main control TWUIFlatTabControl</param>
+        /// <param name="control">The main control TwFlatTabControl</param>
         public TwFlatTabControlFilter(TwFlatTabControl control)
         {
             this.mainControl = control;

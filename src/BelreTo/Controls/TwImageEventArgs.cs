@@ -3,7 +3,7 @@ namespace BelreTo.Controls
     using System;
 
     /// <summary>
-    /// TWUIImage event args
+    /// Image event args
     /// </summary>
     public class TwImageEventArgs : EventArgs
     {

@@ -79,7 +79,7 @@ namespace BelreTo.Controls
 		private bool checkboxEnabled;
 		private bool headerVisible;
 		private string headerName = "";
-		private Bitmap defautlItemIcon = null;
+		private Bitmap defaultItemIcon = null;
 		private Rectangle headerRectangle;
 		private int _selectedIndex = -1;
 		protected EventHandlerList selectedIndexChangedEventDelegates = new EventHandlerList();
@@ -142,8 +142,8 @@ namespace BelreTo.Controls
 
 		public Bitmap DefaultItemIcon
 		{
-			get { return defautlItemIcon; }
-			set { defautlItemIcon = value; }
+			get { return defaultItemIcon; }
+			set { defaultItemIcon = value; }
 		}
 
 		public String[] Items

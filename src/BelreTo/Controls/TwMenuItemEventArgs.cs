@@ -3,7 +3,7 @@ namespace BelreTo.Controls
     using System;
 
     /// <summary>
-    /// TWUIItem event args 
+    /// Menu item event args 
     /// </summary>
     public class TwMenuItemEventArgs : EventArgs
     {

@@ -46,7 +46,7 @@ namespace BelreTo.Controls
 
         private Font titleFont;
 
-        internal bool SideBarCollaped;
+        internal bool SideBarCollapsed;
 
         private static readonly object itemClickEventKey = new object();
 
@@ -225,7 +225,7 @@ namespace BelreTo.Controls
         private GraphicsPath GetMainPanelRegion()
         {
             int sideBarWidth = UnCollapsedSideBarWidth;
-            if (this.SideBarCollaped)
+            if (this.SideBarCollapsed)
             {
                 sideBarWidth = CollapsedSideBarWidth;
             }
@@ -435,7 +435,7 @@ namespace BelreTo.Controls
 
         private void MenuButton_Click(object sender, EventArgs e)
         {
-            this.SideBarCollaped = !this.SideBarCollaped;
+            this.SideBarCollapsed = !this.SideBarCollapsed;
             this.UpdateLocAndSize();
             this.mainPanel.Invalidate();
         }
@@ -504,7 +504,7 @@ namespace BelreTo.Controls
             }
             offset += this.bottomOffset;
             int sideBarWidth = UnCollapsedSideBarWidth;
-            if (this.SideBarCollaped)
+            if (this.SideBarCollapsed)
                 sideBarWidth = CollapsedSideBarWidth;
 
             return new Rectangle(new Point(sideBarWidth, 0),
@@ -536,7 +536,6 @@ namespace BelreTo.Controls
         {
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
-            SizeF tabNameSize = e.Graphics.MeasureString(text, this.titleFont);
 
             int locX = this.IconSize.Width + 10;
             int locY = 64;
@@ -546,11 +545,10 @@ namespace BelreTo.Controls
 
         private void DrawSubTitle(PaintEventArgs e, string text)
         {
-            if (this.SideBarCollaped)
+            if (this.SideBarCollapsed)
                 return;
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
-            SizeF tabNameSize = e.Graphics.MeasureString(text, this.titleFont);
 
             int locX = 10;
             int locY = 110;
@@ -583,8 +581,6 @@ namespace BelreTo.Controls
 
         private void DrawSideBarBottomButton(PaintEventArgs e, int index, string text)
         {
-            SizeF tabNameSize = e.Graphics.MeasureString(text, this.sideBarFont);
-
             int locX = this.IconSize.Width + 5;
             int locY = this.mainPanel.Height - BottomButtonOffset - (this.IconSize.Height * index);
 

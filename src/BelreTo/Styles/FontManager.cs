@@ -60,9 +60,9 @@ namespace BelreTo.Styles
 
         static void InitializeFonts()
         {
-            InitializeSagoeUI();
+            InitializeSegoeUI();
         }
-        static void InitializeSagoeUI()
+        static void InitializeSegoeUI()
         {
             int length = TWUIResources.Segoe_UI.Length;
             byte[] data = TWUIResources.Segoe_UI;

@@ -26,13 +26,13 @@ namespace BelreTo.Styles
         {
             if (font == null)
             {
-                var compatibleFontFamily = GetCompatibileFont(fontFamily);
+                var compatibleFontFamily = GetCompatibleFont(fontFamily);
                 font = FontManager.GetFont(compatibleFontFamily);
             }
             return font;
         }
 
-        private string GetCompatibileFont(string fontFamily)
+        private string GetCompatibleFont(string fontFamily)
         {
             if (System.Environment.OSVersion.Version.Major > 5)
             {

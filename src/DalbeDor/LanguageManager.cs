@@ -159,10 +159,10 @@ namespace DalbeDor
                 {
                     if (child.GetType() == typeof(BelreTo.Controls.TwImagePageView))
                     {
-                        BelreTo.Controls.TwImagePageView pgiageView = (BelreTo.Controls.TwImagePageView)child;
-                        pgiageView.TitleText = languageManager.GetText(GenerateID(pgiageView.Name, pgiageView.TitleText), pgiageView.TitleText);
-                        pgiageView.SelectedTextKeyword = languageManager.GetText(GenerateID(pgiageView.Name, pgiageView.SelectedTextKeyword), pgiageView.SelectedTextKeyword);
-                        pgiageView.LoadingText = languageManager.GetText(GenerateID(pgiageView.Name, pgiageView.LoadingText), pgiageView.LoadingText);
+                        BelreTo.Controls.TwImagePageView imageView = (BelreTo.Controls.TwImagePageView)child;
+                        imageView.TitleText = languageManager.GetText(GenerateID(imageView.Name, imageView.TitleText), imageView.TitleText);
+                        imageView.SelectedTextKeyword = languageManager.GetText(GenerateID(imageView.Name, imageView.SelectedTextKeyword), imageView.SelectedTextKeyword);
+                        imageView.LoadingText = languageManager.GetText(GenerateID(imageView.Name, imageView.LoadingText), imageView.LoadingText);
                     }
                     else if (child.GetType() == typeof(BelreTo.Controls.TwPageView))
                     {
@@ -243,12 +243,12 @@ namespace DalbeDor
             if (GetSelectedLanguageCustom == null)
             {
                 string xmlConfig = GetLanguageRootDir(productID) + "\\" + "config.xml";
-                string xmlConfig2 = Directory.GetParent(ThisAssemblyDirectory).FullName + "\\" + "config.xml";
+                string parentXmlConfig = Directory.GetParent(ThisAssemblyDirectory).FullName + "\\" + "config.xml";
 
                 // TSPrint Client sets its language in the parent directory's config
-                if (productID == RegistryLanguageProductId.TSPrintClient && File.Exists(xmlConfig2))
+                if (productID == RegistryLanguageProductId.TSPrintClient && File.Exists(parentXmlConfig))
                 {
-                    xmlConfig = xmlConfig2;
+                    xmlConfig = parentXmlConfig;
                 }
 
                 if (File.Exists(xmlConfig))
@@ -259,11 +259,11 @@ namespace DalbeDor
 
                     return doc.SelectSingleNode("/language/id").InnerText;
                 }
-                else if (File.Exists(xmlConfig2))
+                else if (File.Exists(parentXmlConfig))
                 {
                     XmlDocument doc = new XmlDocument();
                     doc.XmlResolver = null;
-                    doc.Load(xmlConfig2);
+                    doc.Load(parentXmlConfig);
 
                     return doc.SelectSingleNode("/language/id").InnerText;
                 }
@@ -362,7 +362,7 @@ namespace DalbeDor
         /// <returns></returns>
         public static string GetLanguageRootDir()
         {
-            return GetLangauageRootDirDefault();
+            return GetLanguageRootDirDefault();
         }
         
         public static string GetLanguageRootDir(RegistryLanguageProductId productID)
@@ -373,10 +373,10 @@ namespace DalbeDor
                 return languageDirRegistry;
             }
 
-            return GetLangauageRootDirDefault();
+            return GetLanguageRootDirDefault();
         }
         
-        private static string GetLangauageRootDirDefault()
+        private static string GetLanguageRootDirDefault()
         {
             return ThisAssemblyDirectory + @"\Languages";
         }
